@@ -36,6 +36,20 @@ namespace Norvelio.SGS
 		V6R = 0x7B,
 		V8R = 0x7B,
 		[SuppressMessage("Microsoft.Naming", "CA1709:IdentifiersShouldBeCasedCorrectly")]
-		RSRDVD = 0x7B
+		RSRDVD = 0x7B,
+		SGS75 = 0x4B,
+		SGS81 = 0x51,
+		SGS84 = 0x54,
+		SGS88 = 0x58,
+		SGS90 = 0x5A,
+		SGS98 = 0x62,
+		SGS99 = 0x63,
+		SGS101 = 0x65,
+		SGS105 = 0x69,
+		SGS108 = 0x6C,
+		SGS118 = 0x76,
+		SGS120 = 0x78,
+		SGS122 = 0x7A,
+		SGS123 = 0x7B
 	}
 }

@@ -1169,7 +1169,7 @@ namespace DecomposeSGS
 					this.AppendLog("Exporting .BMP file: " + sbFileName.ToString(), null);
 				}
 
-				string strFull = Path.Combine(basePath, sbFileName.ToString());
+				string strFull = Path.Combine(basePath, sbFileName.ToString().Replace('\\', Path.DirectorySeparatorChar));
 
 				if (iFrame == 1)
 				{
@@ -1226,13 +1226,13 @@ namespace DecomposeSGS
 			string strFileName = file.FileName.Substring(0, file.FileName.Length - 4) + ".wav";
 			this.AppendLog("Exporting .WAV file: " + strFileName, null);
 
-			string strFull = Path.Combine(basePath, strFileName);
+			string strFull = Path.Combine(basePath, strFileName.Replace('\\', Path.DirectorySeparatorChar));
 
 			if (!this.CreateDirectoryIfNeeded(strFull)) return false;
 
 			try
 			{
-				Sound converted = sound.Convert(SoundFormat.Wave, Version.Unknown);
+				Sound converted = sound.Convert(SoundFormat.Waveform, Version.Unrestricted);
 				File.WriteAllBytes(strFull, converted.GetBytes());
 			}
 			catch (IOException ex)
@@ -1274,7 +1274,7 @@ namespace DecomposeSGS
 			string strFileName = file.FileName.Substring(0, file.FileName.Length - 3) + "_" + file.FileName.Substring(file.FileName.Length - 2) + ".txt";
 			this.AppendLog("Exporting .TXT file: " + strFileName, null);
 
-			string strFull = Path.Combine(basePath, strFileName);
+			string strFull = Path.Combine(basePath, strFileName.Replace('\\', Path.DirectorySeparatorChar));
 
 			if (!this.CreateDirectoryIfNeeded(strFull)) return false;
 
@@ -1328,7 +1328,7 @@ namespace DecomposeSGS
 			string strFileName = file.FileName.Substring(0, file.FileName.Length - 4) + ".txt";
 			this.AppendLog("Exporting .TXT file: " + strFileName, null);
 
-			string strFull = Path.Combine(basePath, strFileName);
+			string strFull = Path.Combine(basePath, strFileName.Replace('\\', Path.DirectorySeparatorChar));
 
 			if (!this.CreateDirectoryIfNeeded(strFull)) return false;
 
@@ -1368,7 +1368,7 @@ namespace DecomposeSGS
 									List<StringArrayArgumentItem> lstItems = (List<StringArrayArgumentItem>)saaText.Value;
 									foreach (StringArrayArgumentItem item in lstItems)
 									{
-										strText = item.Value;
+										strText = (strText == null) ? item.Value : strText + Environment.NewLine + item.Value;
 									}
 								}
 							}
@@ -1455,7 +1455,7 @@ namespace DecomposeSGS
 			string strFileName = file.FileName.Substring(0, file.FileName.Length - 4) + ".code";
 			this.AppendLog("Exporting .CODE file: " + strFileName, null);
 
-			string strFull = Path.Combine(basePath, strFileName);
+			string strFull = Path.Combine(basePath, strFileName.Replace('\\', Path.DirectorySeparatorChar));
 
 			if (!this.CreateDirectoryIfNeeded(strFull)) return false;
 
@@ -1492,7 +1492,7 @@ namespace DecomposeSGS
 				this.AppendLog("Extracting: " + file.FileName, null);
 			}
 
-			string strFull = Path.Combine(basePath, file.FileName);
+			string strFull = Path.Combine(basePath, file.FileName.Replace('\\', Path.DirectorySeparatorChar));
 
 			if (!this.CreateDirectoryIfNeeded(strFull)) return false;
 
@@ -1538,35 +1538,35 @@ namespace DecomposeSGS
 			switch (iVersionNumber)
 			{
 				case 1:
-					return Version.VIPER_V6_;
+					return Version.V6;
 				case 2:
-					return Version.VIPER_V8_;
+					return Version.V8;
 				case 3:
-					return Version.VIPER_V10_;
+					return Version.V10;
 				case 4:
-					return Version.VIPER_GTS_;
+					return Version.GTS;
 				case 5:
-					return Version.VIPER_V12_;
+					return Version.V12;
 				case 6:
-					return Version.VIPER_F40__VIPER_V16__Guynarock_R__VIPER_M1_;
+					return Version.F40;
 				case 7:
-					return Version.VIPER_CTR_Coupe_;
+					return Version.CTR;
 				case 8:
-					return Version.VIPER_F50_;
+					return Version.F50;
 				case 9:
-					return Version.VIPER_M1_International_;
+					return Version.M1International;
 				case 10:
-					return Version.VIPER_GTB__VIPER_V16_International__VIPER_GT1_Demo_;
+					return Version.GTB;
 				case 11:
-					return Version.TypingVIPER_;
+					return Version.Typing;
 				case 12:
-					return Version.VIPER_M5_;
+					return Version.M5;
 				case 13:
-					return Version.VIPER_RSR_;
+					return Version.RSR;
 				case 14:
-					return Version.VIPER_GTS_Limited_Edition__VIPER_V6R__VIPER_V8R__VIPER_RSRDVD;
+					return Version.GTSLimitedEdition;
 				default:
-					return Version.Unknown;
+					return Version.Unrestricted;
 			}
 		}
 

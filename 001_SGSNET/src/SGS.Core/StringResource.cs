@@ -215,7 +215,7 @@ namespace Norvelio.SGS.Text
                     bytes[index++] = (byte)((bytes.Count >> 24) & 0xFF);
                     try
                     {
-                        bytes.AddRange(StringHelper.GetEncodedBytes(str, false, _language == Language.Japanese ? StringEncodingType.Unicode : StringEncodingType.Ansi));
+                        bytes.AddRange(StringHelper.GetEncodedBytes(str, false, _language == Language.Japanese ? StringEncodingType.ShiftJis : StringEncodingType.Ansi));
                     }
                     catch (ArgumentException ex) { throw new InvalidOperationException("String '" + str + "' can not be encoded in the target character set.", ex); }
                 }
@@ -277,7 +277,7 @@ namespace Norvelio.SGS.Text
                 stringBuffer.Add(0x00);
 
                 string str = string.Empty;
-                try { StringHelper.GetEncodedString(stringBuffer.ToArray(), 0, out str, false, langCode == 0x80 ? StringEncodingType.Unicode : StringEncodingType.Ansi); }
+                try { StringHelper.GetEncodedString(stringBuffer.ToArray(), 0, out str, false, langCode == 0x80 ? StringEncodingType.ShiftJis : StringEncodingType.Ansi); }
                 catch(ArgumentException ex) { throw new ArgumentException("Invalid string.", "stream", ex); }
                 _strings.Add(str);
             }

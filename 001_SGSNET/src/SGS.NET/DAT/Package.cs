@@ -72,6 +72,8 @@ namespace Norvelio.SGS.DAT
 			}
 			else
 			{
+				path = path.Replace('/', '\\');
+
 				if(path.StartsWith(_basePath, StringComparison.OrdinalIgnoreCase))
 				{
 					fileName = path.Substring(_basePath.Length).Replace('/', '\\');
