@@ -14,11 +14,8 @@ namespace Norvelio.SGS.WIN
 		#region ' Construction '
 
 		internal CompileError(bool isError, int lineNumber, string line, string message)
-			: base(message)
+			: this(isError, lineNumber, line, message, null)
 		{
-			_isError = isError;
-			_lineNumber = lineNumber;
-			_line = line;
 		}
 
 		internal CompileError(bool isError, int lineNumber, string line, string message, Exception innerException)

@@ -13,8 +13,8 @@ namespace Norvelio.SGS.WIN
 		#region ' Construction '
 
 		internal GenericError(string message)
+			: this(message, null)
 		{
-			_message = message;
 		}
 
 		internal GenericError(string message, Exception innerException)
