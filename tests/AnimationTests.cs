@@ -101,6 +101,31 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FramesWhoseWidthIsNoMultipleOf4KeepTheirPixels()
+		{
+			Bitmap image = new Bitmap(6, 3);
+			for (int y = 0; y < 3; y++)
+				for (int x = 0; x < 6; x++)
+					image.SetPixel(x, y, Color.FromArgb(10 + 40 * x, 20 + 80 * y, 100));
+			int[] expected = Pixels(image);
+			Animation animation = new Animation(image);
+			Assert.Equal(expected, Pixels(animation.Frames[0].Bitmap));
+
+			ColorPalette reversed = animation.Palette;
+			Array.Reverse(reversed.Entries);
+			animation.ApplyPalette(reversed, PaletteApplicationMethod.ClosestMatch);
+			Assert.Equal(expected, Pixels(animation.Frames[0].Bitmap));
+
+			foreach (bool rle in new[] { true, false })
+			{
+				animation.RLE = rle;
+				Bitmap saved = new Animation(animation.GetBytes()).Frames[0].Bitmap;
+				Assert.Equal(rle ? 8 : 6, saved.Width);
+				Assert.Equal(expected, Enumerable.Range(0, 18).Select(i => saved.GetPixel(i % 6, i / 6).ToArgb() & 0xFFFFFF));
+			}
+		}
+
+		[Fact]
 		public void RleRunsLongerThan255RowsReadBack()
 		{
 			Bitmap tall = Filled(8, 700, Color.Red);

@@ -98,6 +98,8 @@ namespace Tests
 				package.RemoveFile("anm\\raw.anm");
 				package.Save(Path.Combine(folder, "SGS.DAT"));
 			}
+			// Dispose has released what Save wrote.
+			File.Open(Path.Combine(folder, "SGS.DAT"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 
 			using (Package package = new Package(Path.Combine(folder, "SGS.DAT")))
 			{
@@ -171,6 +173,7 @@ namespace Tests
 
 			File.WriteAllText(missing, "not a package");
 			Assert.Contains("ERROR: Invalid file format: " + missing, FormDriver.Decompose(missing, "optProfileExtractAndDecompress"));
+			File.Open(missing, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 		}
 	}
 }

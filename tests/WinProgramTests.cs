@@ -96,6 +96,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ByteArrayItemRefusesWhatIsNoByteWithoutThrowing()
+		{
+			ByteArrayArgumentItem item = new ByteArrayArgumentItem(7);
+			Assert.False(item.TrySetValue("seven"));
+			Assert.False(item.TrySetValue(1L << 40));
+			Assert.Equal(7, item.Value);
+		}
+
+		[Fact]
 		public void DecomposeWritesACodeListingForEachWin()
 		{
 			byte[] win = new Program("SET_FONT_SIZE 16\nDISPLAY_TEXT \"Hello\"").GetBytes();

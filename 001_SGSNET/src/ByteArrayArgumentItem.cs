@@ -93,6 +93,14 @@ namespace Norvelio.SGS.WIN
 			{
 				return false;
 			}
+			catch (FormatException)
+			{
+				return false;
+			}
+			catch (OverflowException)
+			{
+				return false;
+			}
 		}
 	}
 }

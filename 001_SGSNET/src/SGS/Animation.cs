@@ -1060,7 +1060,7 @@ namespace Norvelio.SGS.ANM
                     if (method == PaletteApplicationMethod.ClosestMatch)
                     {
                         // Get bytes of the bitmap the way they are stored on the surface.
-                        Byte[] bits = new Byte[width * height];
+                        Byte[] bits = new Byte[data.Stride * height];
                         Marshal.Copy(data.Scan0, bits, 0, bits.Length);
 
                         for (Int32 i = 0; i < bits.Length; i++)
@@ -1098,7 +1098,7 @@ namespace Norvelio.SGS.ANM
                 ImageLockMode.ReadWrite,
                 PixelFormat.Format8bppIndexed);
             result.Palette = _palette;
-            Byte[] bits = new Byte[width * height];
+            Byte[] bits = new Byte[data.Stride * height];
             Marshal.Copy(data.Scan0, bits, 0, bits.Length);
             Int32 index = 0;
 
@@ -1106,6 +1106,7 @@ namespace Norvelio.SGS.ANM
             {
                 for (Int32 y = 0; y < height; y++)
                 {
+                    index = y * data.Stride;
                     for (Int32 x = 0; x < width; x++)
                     {
                         bits[index++] = GetClosestMatchingPaletteIndex(originalBitmap.GetPixel(x, y));
@@ -1129,6 +1130,7 @@ namespace Norvelio.SGS.ANM
 
                     for (Int32 y = 0; y < height; y++)
                     {
+                        index = y * data.Stride;
                         for (Int32 x = 0; x < width; x++)
                         {
                             Color color = originalBitmap.GetPixel(x, y);
@@ -1523,7 +1525,10 @@ namespace Norvelio.SGS.ANM
             BitmapData bitmapData = result.LockBits(new Rectangle(0, 0, width, height),
                 ImageLockMode.WriteOnly,
                 PixelFormat.Format8bppIndexed);
-            Marshal.Copy(data, 0, bitmapData.Scan0, totalSize);
+            for (Int32 y = 0; y < height; y++)
+            {
+                Marshal.Copy(data, y * width, bitmapData.Scan0 + y * bitmapData.Stride, width);
+            }
             result.UnlockBits(bitmapData);
 
             return result;
@@ -1612,7 +1617,10 @@ namespace Norvelio.SGS.ANM
             BitmapData data = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height),
                 ImageLockMode.ReadWrite,
                 PixelFormat.Format8bppIndexed);
-            Marshal.Copy(data.Scan0, bitmapBytes, 0, bitmapBytes.Length);
+            for (Int32 y = 0; y < bitmap.Height; y++)
+            {
+                Marshal.Copy(data.Scan0 + y * data.Stride, bitmapBytes, y * bitmap.Width, bitmap.Width);
+            }
             bitmap.UnlockBits(data);
 
             if (_rle)
@@ -1674,8 +1682,7 @@ namespace Norvelio.SGS.ANM
                             }
                         }
 
-                        Int32 mod = bitmap.Width % 4;
-                        if (mod == 0) mod = 4;
+                        Int32 mod = Math.Min(bitmap.Width - x, 4);
                         index += bitmap.Width - mod;
                     }
                 }

@@ -25,7 +25,16 @@ namespace Norvelio.SGS.DAT
 			throw new ArgumentException("File not found.", "path");
 
 		_internallyCreatedStream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-		LoadFromStream(_internallyCreatedStream);
+
+		try
+		{
+			LoadFromStream(_internallyCreatedStream);
+		}
+		catch
+		{
+			Dispose();
+			throw;
+		}
 	}
 
 	public Package(Stream stream)
@@ -193,44 +202,59 @@ namespace Norvelio.SGS.DAT
 			FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read,
 			                               32768, FileOptions.RandomAccess);
 
-			WriteString(fs, "SGS.DAT 1.00", 12);
-			WriteInt32(fs, _files.Count);
-
-			int nextOffset = 16 + (32 * _files.Count); // Offset of file data
-
-			foreach(PackagedFile pf in _files)
+			try
 			{
-				WriteString(fs, pf.FileName, 19);
+				WriteString(fs, "SGS.DAT 1.00", 12);
+				WriteInt32(fs, _files.Count);
 
-				if(pf.Compressed)
+				int nextOffset = 16 + (32 * _files.Count); // Offset of file data
+
+				foreach(PackagedFile pf in _files)
 				{
-					fs.WriteByte(1);
-				}
-				else
-				{
-					fs.WriteByte(0);
+					WriteString(fs, pf.FileName, 19);
+
+					if(pf.Compressed)
+					{
+						fs.WriteByte(1);
+					}
+					else
+					{
+						fs.WriteByte(0);
+					}
+
+					WriteInt32(fs, pf.StoredSize);
+					WriteInt32(fs, pf.OriginalSize);
+					WriteInt32(fs, nextOffset);
+					nextOffset += pf.StoredSize;
 				}
 
-				WriteInt32(fs, pf.StoredSize);
-				WriteInt32(fs, pf.OriginalSize);
-				WriteInt32(fs, nextOffset);
-				nextOffset += pf.StoredSize;
+				foreach(PackagedFile pf in _files)
+				{
+					fs.Write(pf.GetStoredBytes(), 0, pf.StoredSize);
+
+					try
+					{
+						pf.Dispose();
+					}
+					catch(ObjectDisposedException) {}
+				}
+
+				fs.Flush();
+				_files.Clear();
+				LoadFromStream(fs);
+			}
+			catch
+			{
+				fs.Close();
+				throw;
 			}
 
-			foreach(PackagedFile pf in _files)
+			if(_internallyCreatedStream != null)
 			{
-				fs.Write(pf.GetStoredBytes(), 0, pf.StoredSize);
-
-				try
-				{
-					pf.Dispose();
-				}
-				catch(ObjectDisposedException) {}
+				_internallyCreatedStream.Close();
 			}
 
-			fs.Flush();
-			_files.Clear();
-			LoadFromStream(fs);
+			_internallyCreatedStream = fs;
 		} // End of lock
 	}
 
