@@ -249,9 +249,7 @@ namespace Norvelio.SGS.WIN
 
                 foreach (String label in _labelDictionary.Keys)
                 {
-                    String trimmedLabel = label;
-
-                    Int32 length = trimmedLabel.Trim().Length;
+                    Int32 length = label.Trim().Length;
 
                     if (length > labelWidth)
                         labelWidth = length;
@@ -271,10 +269,8 @@ namespace Norvelio.SGS.WIN
 
                     foreach (String label in _labelDictionary.Keys)
                     {
-                        String trimmedLabel = label;
-
-                        if (_labelDictionary[trimmedLabel] == address)
-                            labels.Add(trimmedLabel);
+                        if (_labelDictionary[label] == address)
+                            labels.Add(label);
                     }
 
                     if (_alwaysShowLabels && labels.Count == 0)
@@ -628,18 +624,16 @@ namespace Norvelio.SGS.WIN
 
                 foreach (Operation operation in _operations)
                 {
-                    Operation operationTemplate = operation;
-
-                    foreach (Argument argument in operationTemplate.Arguments)
+                    foreach (Argument argument in operation.Arguments)
                     {
                         LabelArgument labelArgument = argument as LabelArgument;
 
                         if (labelArgument != null)
                         {
                             String labelArgumentValueString = labelArgument.ValueString;
-                            Int32 byteCount = UInt16.MaxValue;
+                            Int32 address;
 
-                            if (!_labelDictionary.TryGetValue(labelArgumentValueString, out byteCount))
+                            if (!_labelDictionary.TryGetValue(labelArgumentValueString, out address))
                             {
                                 hasEncounteredUnrecoverableError = true;
                                 errors.Add(new CompileError(true, labelArgumentLineNumbers[n], labelArgumentLineStrings[n], "Undefined label \"" + labelArgumentValueString + "\" at line " + labelArgumentLineNumbers[n].ToString("########0", CultureInfo.InvariantCulture) + "."));
