@@ -21,11 +21,7 @@ namespace Norvelio.SGS.ANM
 
         private bool _hasLastResolvedColor;
         private int _lastResolvedColorValue;
-        private byte _lastResolveColorValuePaletteIndex;
-
-        #endregion
-
-        #region Initializer routines
+        private byte _lastResolvedColorPaletteIndex;
 
         private List<Frame> _frames = new List<Frame>();
         private Size _size = new Size(0, 0);
@@ -1162,7 +1158,7 @@ namespace Norvelio.SGS.ANM
 
             _hasLastResolvedColor = animation._hasLastResolvedColor;
             _isTransparent = animation._isTransparent;
-            _lastResolveColorValuePaletteIndex = animation._lastResolveColorValuePaletteIndex;
+            _lastResolvedColorPaletteIndex = animation._lastResolvedColorPaletteIndex;
             _lastResolvedColorValue = animation._lastResolvedColorValue;
             _reservedColors = animation._reservedColors;
             _transparentColor = animation._transparentColor;
@@ -1241,9 +1237,8 @@ namespace Norvelio.SGS.ANM
             // Move the dictionary contents to the two arrays.
             foreach (Int32 key in colorDictionary.Keys)
             {
-                Int32 color = key;
-                colorKeys[colorCount] = color;
-                colorFrequencies[colorCount] = colorDictionary[color];
+                colorKeys[colorCount] = key;
+                colorFrequencies[colorCount] = colorDictionary[key];
                 colorCount++;
             }
 
@@ -1436,8 +1431,8 @@ namespace Norvelio.SGS.ANM
                 }
 
                 Boolean matched = false;
-                Byte[] d1 = new Byte[4];
-                Byte[] d2 = new Byte[4];
+                Byte[] current = new Byte[4];
+                Byte[] previous = new Byte[4];
 
                 data = new Byte[totalSize];
                 Int32 index = 0;
@@ -1452,8 +1447,8 @@ namespace Norvelio.SGS.ANM
                         Boolean matches = matched;
                         for (Int32 i = 0; i < 4; i++)
                         {
-                            d1[i] = bytes[position++];
-                            matches = matches && (d1[i] == d2[i]);
+                            current[i] = bytes[position++];
+                            matches = matches && (current[i] == previous[i]);
                         }
 
                         if (matches)
@@ -1471,7 +1466,7 @@ namespace Norvelio.SGS.ANM
                             {
                                 for (Int32 j = 0; j < 4; j++)
                                 {
-                                    data[index++] = d1[j];
+                                    data[index++] = current[j];
                                 }
                                 lineCount++;
                                 index += width - 4;
@@ -1482,8 +1477,8 @@ namespace Norvelio.SGS.ANM
                         {
                             for (Int32 i = 0; i < 4; i++)
                             {
-                                data[index++] = d1[i];
-                                d2[i] = d1[i];
+                                data[index++] = current[i];
+                                previous[i] = current[i];
                             }
                             lineCount++;
                             index += width - 4;
@@ -1628,62 +1623,62 @@ namespace Norvelio.SGS.ANM
                 List<Byte> result = new List<Byte>(bitmapBytes.Length);
 
                 Byte transparentPaletteIndex = GetTransparentPaletteIndex();
-                Byte[] d1 = new Byte[4], d2 = new Byte[4];
+                Byte[] current = new Byte[4], previous = new Byte[4];
                 Int32 index = 0;
-                Int32 ds = 0;
+                Int32 repeatCount = 0;
 
                 for (Int32 x = 0; x < bitmap.Width; x += 4)
                 {
                     index = x;
                     for (Int32 y = 0; y < bitmap.Height; y++)
                     {
-                        Boolean match = (y > 0 && ds < 0x1FF);
+                        Boolean match = (y > 0 && repeatCount < 0x1FF);
                         for (Int32 i = 0; i < 4; i++)
                         {
                             if (x + i < bitmap.Width)
                             {
-                                d1[i] = bitmapBytes[index++];
+                                current[i] = bitmapBytes[index++];
                             }
                             else
                             {
-                                d1[i] = transparentPaletteIndex;
+                                current[i] = transparentPaletteIndex;
                             }
-                            match = match && (d1[i] == d2[i]);
+                            match = match && (current[i] == previous[i]);
                         }
 
                         if (match)
                         {
-                            ds++;
+                            repeatCount++;
                         }
                         if (!match || y == bitmap.Height - 1)
                         {
-                            if (ds > 0)
+                            if (repeatCount > 0)
                             {
                                 for (Int32 i = 0; i < 4; i++)
                                 {
-                                    result.Add(d2[i]);
+                                    result.Add(previous[i]);
                                 }
-                                if (ds >= 0x100)
+                                if (repeatCount >= 0x100)
                                 {
                                     result.Add(0x00);
-                                    ds -= 0x100;
+                                    repeatCount -= 0x100;
                                 }
-                                result.Add((Byte)ds);
-                                ds = 0;
+                                result.Add((Byte)repeatCount);
+                                repeatCount = 0;
                             }
 
                             if (!match)
                             {
                                 for (Int32 i = 0; i < 4; i++)
                                 {
-                                    result.Add(d1[i]);
-                                    d2[i] = d1[i];
+                                    result.Add(current[i]);
+                                    previous[i] = current[i];
                                 }
                             }
                         }
 
-                        Int32 mod = Math.Min(bitmap.Width - x, 4);
-                        index += bitmap.Width - mod;
+                        Int32 stripWidth = Math.Min(bitmap.Width - x, 4);
+                        index += bitmap.Width - stripWidth;
                     }
                 }
 
@@ -1716,7 +1711,7 @@ namespace Norvelio.SGS.ANM
 
             if (_hasLastResolvedColor && rgb == _lastResolvedColorValue)
             {
-                return _lastResolveColorValuePaletteIndex;
+                return _lastResolvedColorPaletteIndex;
             }
 
             // Get RGB components of the input.
@@ -1745,7 +1740,7 @@ namespace Norvelio.SGS.ANM
 
             _hasLastResolvedColor = true;
             _lastResolvedColorValue = rgb;
-            _lastResolveColorValuePaletteIndex = (Byte)smallestIndex;
+            _lastResolvedColorPaletteIndex = (Byte)smallestIndex;
 
             return (Byte)smallestIndex;
         }
