@@ -100,10 +100,10 @@ namespace Norvelio.SGS
 				char character = '?';
 				if (byteIndex >= bytes.Length) throw new ArgumentOutOfRangeException("byteCount", "Byte array index plus count is greater than the number of bytes available.");
 				byte dec1 = bytes[byteIndex];
-				int[] dclmap = DECODING_ARRAY[dec1];
-				if (dclmap.Length == 1)
+				int[] mapping = DECODING_ARRAY[dec1];
+				if (mapping.Length == 1)
 				{
-					character = (char)dclmap[0];
+					character = (char)mapping[0];
 				}
 				else if (byteIndex < end)
 				{
@@ -112,7 +112,7 @@ namespace Norvelio.SGS
 					byte dec2 = bytes[byteIndex];
 					if (dec2 >= 0x40)
 					{
-						character = (char)dclmap[dec2 - 0x40];
+						character = (char)mapping[dec2 - 0x40];
 					}
 				}
 				byteIndex++;

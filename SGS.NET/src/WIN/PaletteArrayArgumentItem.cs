@@ -242,19 +242,19 @@ namespace Norvelio.SGS.WIN
             string s = value as string;
             if (s != null)
             {
-                string[] stocks = s.Replace(':', ' ').Replace(',', ' ').Trim().Split(new char[] { ' ', '\u3000', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                if (stocks.Length != 4) { return false; }
+                string[] parts = s.Replace(':', ' ').Replace(',', ' ').Trim().Split(new char[] { ' ', '\u3000', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length != 4) { return false; }
 
-                int i = StringHelper.ParseNumber(stocks[0]);
+                int i = StringHelper.ParseNumber(parts[0]);
                 if (i < 0 || i > 255) { return false; }
 
-                int r = StringHelper.ParseNumber(stocks[1]);
+                int r = StringHelper.ParseNumber(parts[1]);
                 if (r < 0 || r > 255) { return false; }
 
-                int g = StringHelper.ParseNumber(stocks[2]);
+                int g = StringHelper.ParseNumber(parts[2]);
                 if (g < 0 || g > 255) { return false; }
 
-                int b = StringHelper.ParseNumber(stocks[3]);
+                int b = StringHelper.ParseNumber(parts[3]);
                 if (b < 0 || b > 255) { return false; }
 
                 _index = (byte)i;
