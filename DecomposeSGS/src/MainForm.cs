@@ -1393,7 +1393,7 @@ namespace DecomposeSGS
 						StringArgument saText = op.Arguments[1] as StringArgument;
 						if (saText != null)
 						{
-							strNonScriptText.Add("ANM: " + (string)saText.Value);
+							strNonScriptText.Add("ANM: " + saText.Value);
 						}
 					}
 					else if (withGraphicsChanges && op.Opcode == 123)
@@ -1402,7 +1402,7 @@ namespace DecomposeSGS
 						StringArgument saText = op.Arguments[2] as StringArgument;
 						if (saText != null)
 						{
-							strNonScriptText.Add("BMP: " + (string)saText.Value);
+							strNonScriptText.Add("BMP: " + saText.Value);
 						}
 					}
 				}

@@ -53,8 +53,7 @@ namespace Norvelio.SGS.WIN
 
 		public override byte[] GetBytes()
 		{
-			byte[] bytes = new byte[1] { _value };
-			return bytes;
+			return new byte[] { _value };
 		}
 
 		public override int ReadFromBytes(byte[] bytes, int index)

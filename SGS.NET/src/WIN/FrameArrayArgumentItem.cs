@@ -89,7 +89,7 @@ namespace Norvelio.SGS.WIN
 			if(index < 1 || index > 0xFF)
 				return false;
 
-			int cycles = StringHelper.ParseNumber((string)list[1]);
+			int cycles = StringHelper.ParseNumber(list[1]);
 
 			if(cycles < 0 || cycles > 0xFF)
 				return false;

@@ -63,7 +63,7 @@ namespace Norvelio.SGS.WIN
 			}
 			catch (ArgumentException ex)
 			{
-				throw new InvalidOperationException("String '" + (string)Value + "' can not be encoded in the target character set.", ex);
+				throw new InvalidOperationException("String '" + Value + "' can not be encoded in the target character set.", ex);
 			}
 		}
 
@@ -75,7 +75,7 @@ namespace Norvelio.SGS.WIN
 			}
 			catch (ArgumentException ex)
 			{
-				throw new InvalidOperationException("String '" + (string)Value + "' can not be encoded in the target character set.", ex);
+				throw new InvalidOperationException("String '" + Value + "' can not be encoded in the target character set.", ex);
 			}
 		}
 
