@@ -105,7 +105,7 @@ namespace Norvelio.SGS
 				{
 					character = (char)mapping[0];
 				}
-				else if (byteIndex < end)
+				else if (byteIndex + 1 < end)
 				{
 					byteIndex++;
 					if (byteIndex >= bytes.Length) throw new ArgumentOutOfRangeException("byteCount", "Byte array index plus count is greater than the number of bytes available.");

@@ -91,7 +91,9 @@ namespace Norvelio.SGS.ANM
             }
 
             Byte[] bytes = new Byte[byteCount];
-            stream.Read(bytes, 0, byteCount);
+            Int32 offset = 0, count;
+            while (offset < byteCount && (count = stream.Read(bytes, offset, byteCount - offset)) > 0)
+                offset += count;
             DecodeAnimationData(bytes);
         }
 
@@ -623,12 +625,12 @@ namespace Norvelio.SGS.ANM
 
                 if (Object.ReferenceEquals(this, animation))
                 {
-                    Int32 count = _frames.Count;
-                    for (Int32 i = 0; i < count; i++)
+                    Frame[] frames = _frames.ToArray();
+                    for (Int32 i = 0; i < frames.Length; i++)
                     {
-                        lock (_frames[i]._lockingObject)
+                        lock (frames[i]._lockingObject)
                         {
-                            var frame = InsertFramesInternal(before + i, _frames[i]._bitmap, _frames[i]._position, PaletteApplicationMethod.ClosestMatch);
+                            var frame = InsertFramesInternal(before + i, frames[i]._bitmap, frames[i]._position, PaletteApplicationMethod.ClosestMatch);
                             if (result == null)
                             {
                                 result = frame;
@@ -683,12 +685,12 @@ namespace Norvelio.SGS.ANM
 
                 if (Object.ReferenceEquals(this, animation))
                 {
-                    Int32 count = _frames.Count;
-                    for (Int32 i = 0; i < count; i++)
+                    Frame[] frames = _frames.ToArray();
+                    for (Int32 i = 0; i < frames.Length; i++)
                     {
-                        lock (_frames[i]._lockingObject)
+                        lock (frames[i]._lockingObject)
                         {
-                            var frame = InsertFramesInternal(before + i, _frames[i]._bitmap, _frames[i]._position, method);
+                            var frame = InsertFramesInternal(before + i, frames[i]._bitmap, frames[i]._position, method);
                             if (result == null)
                             {
                                 result = frame;
@@ -1725,7 +1727,7 @@ namespace Norvelio.SGS.ANM
             for (Int32 i = 0; i < 0x100; i++)
             {
                 Color paletteValue = _palette.Entries[currentIndex];
-                Double variation = Math.Sqrt(Square((red - paletteValue.R) * 0.114) + Square((green - paletteValue.G) * 0.587) + Square((blue - paletteValue.B) * 0.299));
+                Double variation = Math.Sqrt(Square((red - paletteValue.R) * 0.299) + Square((green - paletteValue.G) * 0.587) + Square((blue - paletteValue.B) * 0.114));
                 if (variation < smallestVariation)
                 {
                     smallestIndex = currentIndex;

@@ -81,7 +81,7 @@ namespace Norvelio.SGS.DAT
 			}
 			else
 			{
-				path = path.Replace('/', '\\');
+				path = fi.FullName.Replace('/', '\\');
 
 				if(path.StartsWith(_basePath, StringComparison.OrdinalIgnoreCase))
 				{
@@ -199,6 +199,9 @@ namespace Norvelio.SGS.DAT
 
 		lock(_lockingObject)
 		{
+			if(_files.Count == 0)
+				throw new InvalidOperationException("Can not save a package that holds no files.");
+
 			FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read,
 			                               32768, FileOptions.RandomAccess);
 

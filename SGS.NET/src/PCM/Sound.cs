@@ -19,7 +19,7 @@ namespace Norvelio.SGS.PCM
 		/// <summary>
 		/// Initializes a new instance of the <see cref="Sound"/> class from the bytes of a .PCM or WAV file.
 		/// </summary>
-		/// <exception cref="ArgumentException">The bytes are empty, or hold a RIFF header that can not be read.</exception>
+		/// <exception cref="ArgumentException">The bytes are empty, or hold a RIFF header that can not be read or is not 8-bit mono 22050 Hz PCM.</exception>
 		public Sound(byte[] bytes, Version version)
 		{
 			if (bytes == null)
@@ -94,8 +94,8 @@ namespace Norvelio.SGS.PCM
 
 				if (chunkId == "fmt ")
 				{
-					if (chunkSize < 16 || BitConverter.ToInt16(bytes, index) != 1 || BitConverter.ToInt16(bytes, index + 2) != 1 || BitConverter.ToInt16(bytes, index + 14) != 8)
-						throw new ArgumentException("Only 8-bit mono PCM sound data is supported.", "bytes");
+					if (chunkSize < 16 || BitConverter.ToInt16(bytes, index) != 1 || BitConverter.ToInt16(bytes, index + 2) != 1 || BitConverter.ToInt32(bytes, index + 4) != SAMPLE_RATE || BitConverter.ToInt16(bytes, index + 14) != 8)
+						throw new ArgumentException("Only 8-bit mono PCM sound data at 22050 Hz is supported.", "bytes");
 					hasFormat = true;
 				}
 				else if (chunkId == "data" && hasFormat)

@@ -87,7 +87,9 @@ namespace Norvelio.SGS.WIN
             if (byteCount <= 0)
                 throw new ArgumentOutOfRangeException("byteCount", "byteCount must be greater than zero.");
             Byte[] bytes = new Byte[byteCount];
-            stream.Read(bytes, 0, byteCount);
+            Int32 offset = 0, count;
+            while (offset < byteCount && (count = stream.Read(bytes, offset, byteCount - offset)) > 0)
+                offset += count;
             DecompileInternal(bytes);
         }
 
@@ -102,7 +104,9 @@ namespace Norvelio.SGS.WIN
                 throw new ArgumentOutOfRangeException("byteCount", "byteCount must be greater than zero.");
             _version = version;
             Byte[] bytes = new Byte[byteCount];
-            stream.Read(bytes, 0, byteCount);
+            Int32 offset = 0, count;
+            while (offset < byteCount && (count = stream.Read(bytes, offset, byteCount - offset)) > 0)
+                offset += count;
             DecompileInternal(bytes);
         }
         #endregion Constructors
@@ -208,7 +212,9 @@ namespace Norvelio.SGS.WIN
             if (byteCount <= 0)
                 throw new ArgumentOutOfRangeException("byteCount", "byteCount must be greater than zero.");
             Byte[] bytes = new Byte[byteCount];
-            stream.Read(bytes, 0, byteCount);
+            Int32 offset = 0, count;
+            while (offset < byteCount && (count = stream.Read(bytes, offset, byteCount - offset)) > 0)
+                offset += count;
             lock (_lockingObject)
                 return DecompileInternal(bytes);
         }

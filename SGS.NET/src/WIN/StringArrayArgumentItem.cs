@@ -115,7 +115,7 @@ namespace Norvelio.SGS.WIN {
         /// </summary>
         public override int GetByteCount() {
             try {
-                return StringHelper.GetEncodedByteCount(this.Value, true, StringEncodingType.ShiftJis);
+                return StringHelper.GetEncodedByteCount(this.Value, _allowEscapes, _allowShiftJIS ? StringEncodingType.ShiftJis : StringEncodingType.Ascii);
             } catch (ArgumentException ex) {
                 throw new InvalidOperationException("String '" + this.Value
                     + "' can not be encoded in the target character set.", ex);
@@ -128,7 +128,7 @@ namespace Norvelio.SGS.WIN {
         /// <returns>A copy of the byte array representation of this instance.</returns>
         public override byte[] GetBytes() {
             try {
-                return StringHelper.GetEncodedBytes(this.Value, true, StringEncodingType.ShiftJis);
+                return StringHelper.GetEncodedBytes(this.Value, _allowEscapes, _allowShiftJIS ? StringEncodingType.ShiftJis : StringEncodingType.Ascii);
             } catch (ArgumentException ex) {
                 throw new InvalidOperationException("String '" + this.Value
                     + "' can not be encoded in the target character set.", ex);
@@ -146,7 +146,7 @@ namespace Norvelio.SGS.WIN {
             if (index >= bytes.Length) throw new ArgumentException("Insufficient number of bytes remaining for argument value.", "bytes");
 
             string value;
-            int bytesUsed = StringHelper.GetEncodedString(bytes, index, out value, true, StringEncodingType.ShiftJis);
+            int bytesUsed = StringHelper.GetEncodedString(bytes, index, out value, _allowEscapes, _allowShiftJIS ? StringEncodingType.ShiftJis : StringEncodingType.Ascii);
             if (bytesUsed == 0 || string.IsNullOrEmpty(value)) {
                 value = string.Empty;
             }
